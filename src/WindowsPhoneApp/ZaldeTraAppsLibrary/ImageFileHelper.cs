@@ -1,0 +1,41 @@
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Windows.Media;
+using Microsoft.Phone;
+
+namespace WindowsPhoneApp
+{
+	public static class ImageFileHelper
+	{
+		public static void SaveFile(string filename, Stream data)
+		{
+			using (IsolatedStorageFile isolatedStore = IsolatedStorageFile.GetUserStoreForApplication())
+			{
+				using (IsolatedStorageFileStream sw = isolatedStore.CreateFile(filename))
+				{
+					byte[] buffer = new byte[data.Length];
+					data.Read(buffer, 0, buffer.Length);
+					sw.Write(buffer, 0, buffer.Length);
+				}
+			}
+		}
+        public static ImageSource LoadFile(string filename)
+        {
+            using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                using (IsolatedStorageFileStream stream = userStoreForApplication.OpenFile(filename, System.IO.FileMode.Open))
+                {
+                    ImageSource source = PictureDecoder.DecodeJpeg(stream);
+                    return source;
+                }
+            }            
+        }
+        public static void DeleteFile(string filename)
+        {
+            using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                userStoreForApplication.DeleteFile(filename);
+            }
+        }
+	}
+}
