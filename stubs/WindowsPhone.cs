@@ -1,5 +1,4 @@
-// stands in for the Windows Phone SDK types used by Twitter.cs and ImageFileHelper.cs
-using System.IO;
+// stands in for the Windows Phone SDK types that the tested files use
 using System.Windows.Media;
 
 namespace System.Windows
