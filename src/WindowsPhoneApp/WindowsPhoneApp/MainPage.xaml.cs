@@ -1,0 +1,10 @@
+namespace WindowsPhoneApp
+{
+    public partial class MainPage
+    {
+        public MainPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
