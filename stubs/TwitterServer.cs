@@ -26,9 +26,8 @@ public class TwitterServer
 
     private void Answer(HttpListenerContext context)
     {
-        HttpListenerRequest request = context.Request;
-        var fields = HttpUtility.ParseQueryString(request.Url.Query + "&" + new StreamReader(request.InputStream).ReadToEnd() + "&" + request.Headers["Authorization"]?[6..].Replace("\"", "").Replace(", ", "&"));
-        string path = request.Url.AbsolutePath, token = fields["oauth_token"] ?? "", issued = Guid.NewGuid().ToString();
+        var fields = HttpUtility.ParseQueryString(context.Request.Url.Query + "&" + new StreamReader(context.Request.InputStream).ReadToEnd() + "&" + context.Request.Headers["Authorization"]?[6..].Replace("\"", "").Replace(", ", "&"));
+        string path = context.Request.Url.AbsolutePath, token = fields["oauth_token"] ?? "", issued = Guid.NewGuid().ToString();
         string reply = "oauth_token=" + issued + "&oauth_token_secret=" + Guid.NewGuid();
         if (path == "/oauth/request_token")
         {
@@ -50,7 +49,6 @@ public class TwitterServer
         else
         {
             context.Response.StatusCode = 401;
-            reply = "";
         }
         context.Response.Close(Encoding.UTF8.GetBytes(reply), false);
     }

@@ -1,4 +1,4 @@
-// stands in for the Windows Phone SDK types that the tested files use
+// stands in for the Windows Phone SDK types the tested files use
 using System.Windows.Media;
 
 namespace System.Windows

@@ -27,9 +27,9 @@ public class Tests
         Twitter.ApiUri = new TwitterServer("player").Uri.ToString();
         Uri callback = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }).GetAsync(Wait<Uri>(Twitter.GetSignInUri)).Result.Headers.Location;
         Assert.True(Twitter.IsCallbackUri(callback));
-        Wait<string>((ok, fail) => Twitter.SignIn(callback, ok, fail));
+        Wait<string>((Action<string> ok, Action<Exception> fail) => Twitter.SignIn(callback, ok, fail));
         Assert.Equal("player", Twitter.Context.UserName);
-        Func<string> tweet = () => Wait<string>((ok, fail) => Twitter.Tweet("100% & more!  ok", ok, fail));
+        Func<string> tweet = () => Wait<string>((Action<string> ok, Action<Exception> fail) => Twitter.Tweet("100% & more!  ok", ok, fail));
         Assert.Contains(JsonSerializer.Serialize("100% & more!  ok"), tweet());
         Twitter.Context.AccessToken = "forged";
         Assert.ThrowsAny<Exception>(tweet);

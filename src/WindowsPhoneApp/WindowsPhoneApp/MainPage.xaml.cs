@@ -1,6 +1,6 @@
 namespace WindowsPhoneApp
 {
-    public partial class MainPage
+    public partial class MainPage : Microsoft.Phone.Controls.PhoneApplicationPage
     {
         public MainPage()
         {

@@ -22,7 +22,7 @@ namespace WindowsPhoneApp
         public static string ApiUri = "https://api.twitter.com/", ConsumerKey = "", ConsumerSecret = "";
         public static TwitterContext Context = new TwitterContext();
 
-        // the browser stops before it loads this
+        // the browser never loads this
         private const string CallbackUri = "http://localhost/twitter";
         private static string requestToken, requestTokenSecret;
 
@@ -111,7 +111,7 @@ namespace WindowsPhoneApp
 
         private static string Value(string data, string name)
         {
-            return Uri.UnescapeDataString(Regex.Match(data, "(^|[?&])" + name + "=([^&]*)").Groups[2].Value);
+            return Uri.UnescapeDataString(Regex.Match(data, "\\b" + name + "=([^&]*)").Groups[1].Value);
         }
     }
 }
