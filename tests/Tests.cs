@@ -15,8 +15,8 @@ public class Tests
     public void SavesLoadsAndDeletesAFile()
     {
         byte[] bytes = { 1, 2, 3 };
-        ImageFileHelper.SaveFile("a.jpg", new MemoryStream(bytes));
-        Assert.Equal(bytes, ImageFileHelper.LoadFile("a.jpg").Bytes);
+        ImageFileHelper.SaveFile("a.jpg", new MemoryStream(bytes) { Position = 1 });
+        Assert.Equal(bytes[1..], ImageFileHelper.LoadFile("a.jpg").Bytes);
         ImageFileHelper.DeleteFile("a.jpg");
         Assert.ThrowsAny<Exception>(() => ImageFileHelper.LoadFile("a.jpg"));
     }

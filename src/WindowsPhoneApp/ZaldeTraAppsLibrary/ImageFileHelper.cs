@@ -13,9 +13,12 @@ namespace WindowsPhoneApp
 			{
 				using (IsolatedStorageFileStream sw = isolatedStore.CreateFile(filename))
 				{
-					byte[] buffer = new byte[data.Length];
-					data.Read(buffer, 0, buffer.Length);
-					sw.Write(buffer, 0, buffer.Length);
+					byte[] buffer = new byte[4096];
+					int count;
+					while ((count = data.Read(buffer, 0, buffer.Length)) > 0)
+					{
+						sw.Write(buffer, 0, count);
+					}
 				}
 			}
 		}

@@ -22,7 +22,7 @@ namespace WindowsPhoneApp
         public static string ApiUri = "https://api.twitter.com/", ConsumerKey = "", ConsumerSecret = "";
         public static TwitterContext Context = new TwitterContext();
 
-        // the browser never loads this
+        // the browser cancels it
         private const string CallbackUri = "http://localhost/twitter";
         private static string requestToken, requestTokenSecret;
 
