@@ -24,20 +24,19 @@ namespace WindowsPhoneApp
 		}
         public static ImageSource LoadFile(string filename)
         {
-            using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication())
+            using (IsolatedStorageFile isolatedStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                using (IsolatedStorageFileStream stream = userStoreForApplication.OpenFile(filename, System.IO.FileMode.Open))
+                using (IsolatedStorageFileStream stream = isolatedStore.OpenFile(filename, FileMode.Open))
                 {
-                    ImageSource source = PictureDecoder.DecodeJpeg(stream);
-                    return source;
+                    return PictureDecoder.DecodeJpeg(stream);
                 }
             }            
         }
         public static void DeleteFile(string filename)
         {
-            using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication())
+            using (IsolatedStorageFile isolatedStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                userStoreForApplication.DeleteFile(filename);
+                isolatedStore.DeleteFile(filename);
             }
         }
 	}
