@@ -48,7 +48,7 @@ public class TwitterServer
         }
         else
         {
-            context.Response.StatusCode = 401;
+            context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
         }
         context.Response.Close(Encoding.UTF8.GetBytes(reply), false);
     }

@@ -76,7 +76,7 @@ namespace WindowsPhoneApp
         // signs by OAuth 1.0a with HMAC-SHA1
         private static void Post(string path, string tokenSecret, string body, Action<string> onSuccess, Action<Exception> onError, params string[] oauth)
         {
-            List<string> pairs = new List<string>(oauth) { "oauth_consumer_key=" + Encode(ConsumerKey), "oauth_nonce=" + Guid.NewGuid(), "oauth_signature_method=HMAC-SHA1", "oauth_timestamp=" + (DateTime.UtcNow.Ticks - 621355968000000000) / 10000000 };
+            List<string> pairs = new List<string>(oauth) { "oauth_consumer_key=" + Encode(ConsumerKey), "oauth_nonce=" + Guid.NewGuid(), "oauth_signature_method=HMAC-SHA1", "oauth_timestamp=" + (DateTime.UtcNow.Ticks - 621355968000000000) / TimeSpan.TicksPerSecond };
             string header = "OAuth " + string.Join("\", ", pairs.ToArray()).Replace("=", "=\"") + "\", oauth_signature=\"";
             if (body != "")
             {
