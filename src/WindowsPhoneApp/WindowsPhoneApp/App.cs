@@ -12,7 +12,10 @@ namespace WindowsPhoneApp
         public App()
         {
             ApplicationLifetimeObjects.Add(new PhoneApplicationService());
-            RootFrame.Navigated += (object sender, NavigationEventArgs e) => RootVisual = RootFrame;
+            RootFrame.Navigated += (object sender, NavigationEventArgs e) =>
+            {
+                RootVisual = RootFrame;
+            };
         }
     }
 }
